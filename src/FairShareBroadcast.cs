@@ -1,0 +1,10 @@
+using FishNet.Broadcast;
+
+namespace FairShare
+{
+    public struct FairShareBroadcast : IBroadcast
+    {
+        public byte ItemID;
+        public byte SkinIndex;
+    }
+}
