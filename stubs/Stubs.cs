@@ -137,7 +137,7 @@ namespace FishNet.Transporting
 {
     public enum Channel { Reliable }
 
-    public enum LocalConnectionState { Stopped, Started }
+    public enum LocalConnectionState { Started }
 
     public struct ClientConnectionStateArgs
     {
